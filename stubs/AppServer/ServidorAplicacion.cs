@@ -14,7 +14,7 @@ namespace AppServer
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ServidorAplicacion : IKNmZalberexWCF
     {
-        private static IDictionary<string, string> usuarios = new Dictionary<string, string>();
+        private static IDictionary<string, string> usuarios;
         private static readonly Dictionary<string, List<string>> proveedores = new Dictionary<string, List<string>>();
 
         private string usuario;
