@@ -46,9 +46,10 @@ namespace KNmZalberexBD
         #region IAppServer Members
 
         /// <summary>
-        /// Retries once after reconnecting on CommunicationException or TimeoutException. An
-        /// exception thrown inside those catch blocks is not caught by the later catch, so a second
-        /// failure reaches the caller unwrapped.
+        /// Retries once after reconnecting on CommunicationException. A timeout is reported with
+        /// Message and not retried, because the server may already have applied the delta. An
+        /// exception thrown inside the retry is not caught by the later catch, so a second failure
+        /// reaches the caller unwrapped.
         /// </summary>
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
@@ -89,20 +90,9 @@ namespace KNmZalberexBD
                     return lObjRetorno;
                 }
             }
-            catch (TimeoutException)
+            catch (TimeoutException lExce)
             {
-                InicializaServer();
-                object lObjRetorno;
-                lObjRetorno = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (lObjRetorno == null)
-                {
-                    return DBNull.Value;
-                }
-                else
-                {
-                    return lObjRetorno;
-                }
+                throw new System.Runtime.InteropServices.COMException(lExce.GetType().FullName + Message);
             }
             catch (Exception lExce)
             {
@@ -347,7 +337,7 @@ namespace KNmZalberexBD
 
         /// <summary>
         /// The channel must be rebuilt before the login, because ProgramLogin calls through com.
-        /// ProgramLogin returns 0 on connection errors, so only a login result of 1 raises here.
+        /// ProgramLogin also returns 1 on connection errors, so a failed login raises here.
         /// </summary>
         private void InicializaServer()
         {
@@ -362,13 +352,16 @@ namespace KNmZalberexBD
         #region IKNmZalberex Members
 
         /// <summary>
-        /// Every call to Set_Appserver replaces com with a new channel. The previous channel is not
-        /// closed here.
+        /// Every call to Set_Appserver replaces com with a new channel. The previous channel is
+        /// aborted, because after a lost connection it may be faulted.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+
+            if (com != null)
+                ((IClientChannel)com).Abort();
 
             com = new ServiceWrapper<ServiceReference.IKNmZalberexWCF>(valueA, valueB).Channel;
         }
@@ -398,18 +391,17 @@ namespace KNmZalberexBD
             }
             catch (CommunicationException lExce)
             {
-                // Connection and timeout errors do not throw here. The method returns 0, sets
-                // p_data_out to 0 and puts the error text in p_txtError, so callers cannot tell
-                // these from a normal return of 0 by the return value alone.
+                // Connection and timeout errors do not throw here. The method returns 1, as for a
+                // failed login, sets p_data_out to 0 and puts the error text in p_txtError.
                 p_data_out = 0;
                 p_txtError = lExce.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException lExce)
             {
                 p_data_out = 0;
                 p_txtError = lExce.Message;
-                return 0;
+                return 1;
             }
             catch (Exception lExce)
             {
@@ -536,8 +528,9 @@ namespace KNmZalberexBD
         }
 
         /// <summary>
-        /// Retried once after reconnect and login on CommunicationException or TimeoutException. If
-        /// the retry fails too, that exception leaves the method unwrapped.
+        /// Retried once after reconnect and login on CommunicationException. If the retry fails too,
+        /// that exception leaves the method unwrapped. A timeout is reported with Message and not
+        /// retried, because the server may already have run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -564,14 +557,9 @@ namespace KNmZalberexBD
                 pDataOUT = arrDataOut;
                 return retorno;
             }
-            catch (TimeoutException)
+            catch (TimeoutException lExce)
             {
-                InicializaServer();
-                object[] arrdatain = (object[])pDataIN;
-                object[] arrDataOut;
-                Int32 retorno = com.EjecutarSQL(arrdatain, out arrDataOut, out pStError);
-                pDataOUT = arrDataOut;
-                return retorno;
+                throw new System.Runtime.InteropServices.COMException(lExce.GetType().FullName + "  " + Message);
             }
             catch (Exception lExce)
             {

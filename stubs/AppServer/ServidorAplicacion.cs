@@ -1,6 +1,7 @@
 // Plain stand-in for the application server, which can't be had here. It serves the contract
 // ServiceReference.IKNmZalberexWCF over net.tcp without security and keeps everything in memory:
-// the users given at start and one store of providers, each a list of text rows.
+// the users given at start and one store of providers, each a list of text rows. EjecutarSQL keeps
+// each statement it runs in the provider SQL.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -166,7 +167,7 @@ namespace AppServer
 
         public int EjecutarSQL(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
-            Validar();
+            Proveedor("SQL", true, filas => { filas.Add(Convert.ToString(pDataIN[0])); return 0; });
             pDataOUT = new object[] { pDataIN[0], pDataIN.Length - 1 };
             pStError = "";
             return 0;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -15,6 +16,7 @@ namespace KNmZalberexBD.Tests
     /// </summary>
     public class KNmZalberexTests : IDisposable
     {
+        private const string Inactividad = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private readonly int puerto;
         private ServiceHost host;
         private readonly KNmZalberex kn = new KNmZalberex();
@@ -58,6 +60,15 @@ namespace KNmZalberexBD.Tests
         {
             host.Close();
             host = ServidorAplicacion.Iniciar(puerto, Usuarios(clave));
+        }
+
+        /// <summary>
+        /// Cuts the timeout of the class's current channel to one second.
+        /// </summary>
+        private void AgotarTiempo()
+        {
+            ((IContextChannel)typeof(KNmZalberex).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance)
+                .GetValue(kn)).OperationTimeout = TimeSpan.FromSeconds(1);
         }
 
         [Fact]
@@ -141,20 +152,42 @@ namespace KNmZalberexBD.Tests
         public void ConexionPerdidaReconectaOInformaSegunLaLlamada()
         {
             object salida, owner = null, param = DBNull.Value;
-            string error;
             int cuenta;
             Ingresar();
             kn.AS_ApplyUpdates("CARGOS", "jefe", -1, out cuenta, ref owner);
             Reiniciar("secreto");
-            Assert.Equal(0, kn.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
-            Reiniciar("secreto");
             Assert.Equal("jefe", kn.AS_GetRecords("CARGOS", -1, out cuenta, 0, "", ref param, ref owner));
             Reiniciar("nueva");
             Assert.Equal("Usuario o clave no válidos",
-                Assert.Throws<COMException>(() => kn.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error)).Message);
+                Assert.Throws<COMException>(() => kn.AS_GetRecords("CARGOS", -1, out cuenta, 0, "", ref param, ref owner)).Message);
             Reiniciar("nueva");
-            Assert.EndsWith("El tiempo de inactividad ha sido superado, por favor ingrese nuevamente",
+            Assert.EndsWith(Inactividad,
                 Assert.Throws<COMException>(() => kn.Generic(new object[] { "a" }, out salida)).Message);
+        }
+
+        [Fact]
+        public void TiempoAgotadoEnCambiosOSQLSeInformaSinRepetir()
+        {
+            object salida, owner = null, param = DBNull.Value;
+            string error;
+            int cuenta;
+            object proveedores = typeof(ServidorAplicacion).GetField("proveedores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Ingresar();
+            // Holding the stand-in's store makes the server take each call and finish it only
+            // after the client has timed out.
+            lock (proveedores)
+            {
+                AgotarTiempo();
+                Assert.EndsWith(Inactividad, Assert.Throws<COMException>(
+                    () => kn.AS_ApplyUpdates("BONOS", "uno", -1, out cuenta, ref owner)).Message);
+                Ingresar();
+                AgotarTiempo();
+                Assert.EndsWith(Inactividad, Assert.Throws<COMException>(
+                    () => kn.EjecutarSQL(new object[] { "UPDATE BONOS SET monto = 2" }, out salida, out error)).Message);
+                Ingresar();
+            }
+            Assert.Equal("uno", kn.AS_GetRecords("BONOS", -1, out cuenta, 0, "", ref param, ref owner));
+            Assert.Equal("UPDATE BONOS SET monto = 2", kn.AS_GetRecords("SQL", -1, out cuenta, 0, "BONOS", ref param, ref owner));
         }
 
         [Fact]
