@@ -478,8 +478,7 @@ namespace KNmZalberexBD
             try
             {
                 object[] arrdatain = (object[])pDataIN;
-                Int32 retorno = com.GenerarRMT(arrdatain);
-                return retorno;
+                return com.GenerarRMT(arrdatain);
             }
             catch (FaultException lExce)
             {
@@ -590,7 +589,7 @@ namespace KNmZalberexBD
             try
             {
                 object[] lArrRetorno;
-                int retorno = com.Generic((object[])data, out lArrRetorno);
+                int retorno = com.Generic(data, out lArrRetorno);
                 pDataOUT = lArrRetorno;
                 return retorno;
             }
